@@ -273,6 +273,22 @@ public class CM_AdController : MonoBehaviour
 		Alrenix.ComboPool.Ads.Ad.Instance.ShowInterstitialAd(OnCompletedRewardedInterstitial);
 	}
 
+	public void ShowInterstitial()
+	{
+		justShownAd = true;
+
+		Alrenix.ComboPool.Ads.Ad.Instance.ShowInterstitialAd();
+	}
+
+	public void ShowShopInterstitial()
+	{
+		if (!canShowShopInterstitial)
+			return;
+
+		canShowShopInterstitial = false;
+		ShowInterstitial();
+	}
+
 	public void OnCompletedRewardedInterstitial()
 	{
 		Debug.Log("xxz, CM_AdController.OnCompletedRewardedInterstitial() : Void");
@@ -469,10 +485,8 @@ public class CM_AdController : MonoBehaviour
 
         callbackFunction = _function;
 
-        // carLevel is set only after the car has spawned, so the spawn uses the level from the
-        // previous request.
-        CompletedFreeCarVideo(true);
 		carLevel = _carLevel;
+        CompletedFreeCarVideo(true);
 	}
 
 	public void CompletedFreeCarVideo(bool _success)

@@ -76,7 +76,7 @@ public class FoldoutMenu : MonoBehaviour
         bgAnim.DOPlayForwardAllById("ShowFoldoutMenu");
 
         // checkMarks is read with premiumButtons' index, so it needs at least as many entries.
-        if (VoodooSauce.VoodooSauce.IsPremium())
+        if (VoodooSauce.IsPremium())
         {
             for (int i = 0; i < premiumButtons.Length; i++)
             {
@@ -184,6 +184,9 @@ public class FoldoutMenu : MonoBehaviour
     {
         if (!isVisible)
             return;
+
+        AudioController.Play("sfx_button");
+        IAPController.Instance.PurchaseRemoveAds();
     }
 
     public void PressedRestorePurchases()

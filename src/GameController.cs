@@ -434,7 +434,7 @@ public partial class GameController : MonoBehaviour
 
     public void BuyButtonPressed()
     {
-        if(TutorialController.Instance.gameObject.activeSelf && TutorialController.Instance.tutStage != TutorialController.TutorialStage.Inactive)
+        if(TutorialController.Instance.gameObject.activeSelf && TutorialController.Instance.tutStage != TutorialController.TutorialStage.Buy)
         {
             InformationPopupController.Instance.ShowNotification("Please complete the tutorial");
             return;
@@ -820,6 +820,14 @@ public partial class GameController : MonoBehaviour
 
                 hypermodeButtonImg.sprite = defaultHypermodeImg;
             }
+        }
+    }
+
+    public void HypermodePressed()
+    {
+        if (CM_AdController.Instance.ShowHypermodeVideo())
+        {
+            CompletedHypermodeAdWatch();
         }
     }
 

@@ -71,7 +71,7 @@ public class IdleEarningsPopupController : MonoBehaviour
 
         // An interstitial is shown on close only when the player neither doubled earnings nor has
         // premium; the flag is cleared afterwards for the next popup.
-        if(!CM_AdController.Instance.DoubledEarnings && !VoodooSauce.VoodooSauce.IsPremium())
+        if(!CM_AdController.Instance.DoubledEarnings && !VoodooSauce.IsPremium())
         {
             AudioController.Play("sfx_button");
             
@@ -126,6 +126,12 @@ public class IdleEarningsPopupController : MonoBehaviour
         cancelled = false;
 
         isRunningAdLoad = false;
+    }
+
+    public void PressedDoubler()
+    {
+        MEC.Timing.RunCoroutine(TryGetRewardVideo());
+        watchedIdleAd = CM_AdController.Instance.ShowDoublerVideo(lastIdleEarnings, CompletedDoublerAd);
     }
 
     public void CancelLoadingScreen()

@@ -124,9 +124,9 @@ public class ShopPopupController : MonoBehaviour
                     rows[index].transform.GetChild(3).GetComponentInChildren<TextMeshProUGUI>().text = "FREE!";
                 }
 
-                // The price check uses the discount at index i while the row is index; the
-                // multiplier is clamped between 0.9 and 1.
-                if (GameController.Instance.CurrCurrency + GameController.Instance.CurrencyToAdd < GameController.Instance.GetShopCarPrice(index) * Mathf.Clamp(1f - GameController.Instance.carDiscountCounter[i] * 0.1f, 0.9f, 1f))
+                // The price check uses the row's own discount; the multiplier is clamped between
+                // 0.9 and 1.
+                if (GameController.Instance.CurrCurrency + GameController.Instance.CurrencyToAdd < GameController.Instance.GetShopCarPrice(index) * Mathf.Clamp(1f - GameController.Instance.carDiscountCounter[index] * 0.1f, 0.9f, 1f))
                 {
                     rows[index].GetComponentInChildren<Button>().interactable = false;
                 }
@@ -222,6 +222,19 @@ public class ShopPopupController : MonoBehaviour
     {
         GameController.Instance.SpawnNewCar(_rowId, true, false);
         SetupShop();
+    }
+
+    public void PressedAdButton(int _rowId)
+    {
+        // The discount row offers the discount in the DiscountRV cohort; every other ad button
+        // gives a free car of its row's level.
+        if (_rowId == discountCarLevel && VoodooSauce.IsPlayerPartOfCohort("DiscountRV"))
+        {
+            Alrenix.ComboPool.Ads.Ad.Instance.ShowRewardAd(CompletedRewardedVideoDiscount);
+            return;
+        }
+
+        CM_AdController.Instance.ShowFreeCarVideo(_rowId, CompletedAd);
     }
 
     private void CompletedRewardedVideoDiscount(bool _success)

@@ -118,6 +118,11 @@ public class UpgradeCarPopup : MonoBehaviour
         }
     }
 
+    public void PressedWatchAd()
+    {
+        CM_AdController.Instance.ShowUpgradeCarVideo(CompletedAd);
+    }
+
     void CompletedAd()
     {
         // Expects a car at LastParkingSpotId; if that spot is empty, this throws.

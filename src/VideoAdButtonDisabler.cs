@@ -4,7 +4,7 @@ using MEC;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using VoodooSauce;
+using static VoodooSauce;
 
 /// <summary>
 /// Shows or hides an ad button on a timer; shopNotification, hyperMode and idleEarnings pick which

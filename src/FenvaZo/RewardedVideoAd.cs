@@ -61,6 +61,11 @@ namespace FenvaZo
             _loaded = false;
         }
 
+        public bool IsLoaded()
+        {
+            return _loaded;
+        }
+
         /// <summary>
         /// Only the first Complete after a Show reaches the subscribers, because OnComplete is
         /// cleared after it. A later reward or close event then finds no subscribers, though it
