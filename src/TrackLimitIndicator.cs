@@ -201,8 +201,8 @@ public class TrackLimitIndicator : MonoBehaviour
         {
             AudioController.Play("sfx_open_gift");
             // Needs a ParticleSystem under the sign, or this throws.
-            bonusEarningsSign.GetComponentInChildren<ParticleSystem>().Play();
-            fullTrackObject.GetComponentInChildren<DOTweenAnimation>().DORestartById("FullTrackText");
+            bonusEarningsSign.GetComponentInChildren<ParticleSystem>(true).Play();
+            fullTrackObject.GetComponentInChildren<DOTweenAnimation>(true).DORestartById("FullTrackText");
             bonusEarningsSign.GetComponent<DOTweenAnimation>().DOPlayForwardById("FullTrackColor");
             // Only one of the full-track and normal objects is shown at a time.
             fullTrackObject.SetActive(true);
@@ -210,7 +210,7 @@ public class TrackLimitIndicator : MonoBehaviour
         }
         else
         {
-            bonusEarningsSign.GetComponentInChildren<ParticleSystem>().Stop();
+            bonusEarningsSign.GetComponentInChildren<ParticleSystem>(true).Stop();
             fullTrackObject.SetActive(false);
             noFullTrackObject.SetActive(true);
             bonusEarningsSign.GetComponent<DOTweenAnimation>().DOPlayBackwardsById("FullTrackColor");

@@ -84,7 +84,9 @@ namespace DG.Tweening
             }
             catch (Exception e)
             {
-                Debug.LogException(e);
+                // As DOTween's safe mode: a getter or setter whose target is gone only warns, and
+                // the tween is killed.
+                Debug.LogWarning("DOTween safe mode: " + e.Message + " - the tween is killed");
                 DOTween.Drop(this);
                 return false;
             }
@@ -119,10 +121,15 @@ namespace DG.Tweening
         // Applies the value for the current position, and completes the tween when it has played all its loops.
         internal void GotoPosition()
         {
-            bool reachedEnd = loops >= 0 && position >= duration * loops;
+            // A hair of tolerance, so that 60 steps of 1/60 s make one second.
+            bool reachedEnd = loops >= 0 && position >= duration * loops - 0.00001f;
 
             if (reachedEnd)
                 position = duration * loops;
+
+            // Looping forever, only the place in the last two loops matters (a yoyo's direction): kept small for precision.
+            if (loops < 0 && duration > 0f && position >= 2f * duration)
+                position %= 2f * duration;
 
             if (!ApplyAt(position, reachedEnd))
                 return;
@@ -155,7 +162,9 @@ namespace DG.Tweening
             }
             catch (Exception e)
             {
-                Debug.LogException(e);
+                // As DOTween's safe mode: a getter or setter whose target is gone only warns, and
+                // the tween is killed.
+                Debug.LogWarning("DOTween safe mode: " + e.Message + " - the tween is killed");
                 DOTween.Drop(this);
                 return false;
             }
