@@ -449,9 +449,12 @@ public partial class GameController : MonoBehaviour
     /// </summary>
     public Car SpawnNewCar(int _carLevel = 0, bool _viaShop = false, bool _freeCar = false)
     {
+        // A shop discount takes its 10 % off the price, as the shop shows it.
+        Value carCost = GetShopCarPrice(_carLevel) * Mathf.Clamp(1f - carDiscountCounter[_carLevel] * 0.1f, 0.9f, 1f);
+
         // Pending currency counts here so several quick purchases are checked against the balance
         // they will leave.
-        if (!_freeCar && CurrCurrency + currencyToAdd < GetShopCarPrice(_carLevel))
+        if (!_freeCar && CurrCurrency + currencyToAdd < carCost)
         {
             //  Cannot afford car
             return null;
@@ -474,7 +477,7 @@ public partial class GameController : MonoBehaviour
         if (!_freeCar)
         {
             // Cost goes through CurrencyToAdd so CurrencyUpdate animates the drop in the display.
-            CurrencyToAdd -= GetShopCarPrice(_carLevel);
+            CurrencyToAdd -= carCost;
             AudioController.Play("sfx_purchase");
         }
 

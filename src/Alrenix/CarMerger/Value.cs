@@ -16,8 +16,9 @@ namespace Alrenix.CarMerger
 
         // Exponents further apart than this leave the smaller number below double's precision.
         private const long MaxExponentGap = 17;
-        // Floating error may put a shown number just under its true digits (1.52 as 1.5199...).
-        private const double FloorEpsilon = 1e-6;
+        // Floating error (the game's prices are floats) may put a shown number just under its true
+        // digits (1.52 as 1.5199..., 793 as 792.99999), so it is floored a millionth above itself.
+        private const double FloorTolerance = 1 + 1e-6;
 
         private static readonly string[] suffixes = { "", "K", "M", "B", "T" };
         #endregion
@@ -103,7 +104,7 @@ namespace Alrenix.CarMerger
                 return _value.coreValue > 0 ? long.MaxValue : long.MinValue;
             }
 
-            double _whole = Math.Floor(Math.Abs(_value.coreValue) * Math.Pow(10, _value.coreExponent) + FloorEpsilon);
+            double _whole = Math.Floor(Math.Abs(_value.coreValue) * Math.Pow(10, _value.coreExponent));
             if (_whole >= long.MaxValue)
             {
                 return _value.coreValue > 0 ? long.MaxValue : long.MinValue;
@@ -268,9 +269,9 @@ namespace Alrenix.CarMerger
                 double _number = _core * Math.Pow(10, _value.coreExponent);
                 if (!_smallDecimals)
                 {
-                    return _sign + (long)Math.Floor(_number + FloorEpsilon);
+                    return _sign + (long)Math.Floor(_number * FloorTolerance);
                 }
-                long _hundredths = (long)Math.Floor(_number * 100 + FloorEpsilon);
+                long _hundredths = (long)Math.Floor(_number * 100 * FloorTolerance);
                 string _decimals = string.Empty;
                 if (_hundredths % 100 != 0)
                 {
@@ -281,7 +282,7 @@ namespace Alrenix.CarMerger
 
             // The thousands group: 1 is K, 2 is M, and so on.
             long _group = _value.coreExponent / 3;
-            long _cents = (long)Math.Floor(_core * Math.Pow(10, _value.coreExponent % 3) * 100 + FloorEpsilon);
+            long _cents = (long)Math.Floor(_core * Math.Pow(10, _value.coreExponent % 3) * 100 * FloorTolerance);
             return _sign + _cents / 100 + "." + (_cents % 100).ToString("00") + Suffix(_group);
         }
 
