@@ -145,6 +145,31 @@ public class AdRulesTests
         TestGame.NoExceptions();
     }
 
+    // Cohort choice: the settings file's forced index wins over a drawn cohort (5: GoldTruck), and index 1 forces none.
+    [Fact]
+    public void Cohort_ForcedBySettings()
+    {
+        string file = System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", "DalmevanSettings.json");
+        string shipped = System.IO.File.ReadAllText(file);
+        try
+        {
+            System.IO.File.WriteAllText(file, shipped.Replace("\"index\": 0", "\"index\": 5"));
+            TestGame.Start("Control");
+            Assert.True(VoodooSauce.IsPlayerPartOfCohort("GoldTruck"));
+            Assert.False(VoodooSauce.IsPlayerPartOfCohort("Control"));
+
+            System.IO.File.WriteAllText(file, shipped.Replace("\"index\": 0", "\"index\": 1"));
+            TestGame.Start("Control");
+            Assert.False(VoodooSauce.IsPlayerPartOfCohort("Control"));
+            Assert.False(VoodooSauce.IsPlayerPartOfCohort("GoldTruck"));
+        }
+        finally
+        {
+            System.IO.File.WriteAllText(file, shipped);
+        }
+        TestGame.NoExceptions();
+    }
+
     // CM_AdController.ShowFreeCarVideo gives the car of the level asked in this request, and nothing during the cooldown.
     [Fact]
     public void FreeCarVideo_GivesTheLevelOfThisRequest()

@@ -118,17 +118,6 @@ namespace DG.Tweening
             return false;
         }
 
-        // Kills every tween (OnComplete first when _complete, OnKill always). Returns how many were killed.
-        public static int KillAll(bool _complete = false)
-        {
-            Tween[] current = tweens.ToArray();
-
-            foreach (Tween tween in current)
-                tween.Kill(_complete);
-
-            return current.Length;
-        }
-
         #endregion
 
         #region Inspector-made animations (DOTweenAnimation) by id
@@ -177,18 +166,13 @@ namespace DG.Tweening
 
     public enum PathMode
     {
-        Ignore,
         Full3D,
-        TopDown2D,
-        Sidescroller2D
+        TopDown2D
     }
 
     public enum RotateMode
     {
-        Fast,
-        FastBeyond360,
-        WorldAxisAdd,
-        LocalAxisAdd
+        Fast
     }
 
     // The ease curves: progress 0..1 in, eased progress out (0 at 0, 1 at 1).

@@ -122,8 +122,7 @@ namespace DG.Tweening
             return tween;
         }
 
-        // Fast turns each axis the short way (at most 180 degrees); FastBeyond360 goes to the given angles as
-        // they are; the Add modes turn by _endValue from where it stands.
+        // Fast turns each axis the short way (at most 180 degrees).
         public static Tween DOLocalRotate(this Transform _target, Vector3 _endValue, float _duration, RotateMode _mode = RotateMode.Fast)
         {
             Tween tween = new Tween(_target, _duration);
@@ -138,10 +137,6 @@ namespace DG.Tweening
                 {
                     case RotateMode.Fast:
                         endValue = new Vector3(startValue.x + ShortAngle(_endValue.x - startValue.x), startValue.y + ShortAngle(_endValue.y - startValue.y), startValue.z + ShortAngle(_endValue.z - startValue.z));
-                        break;
-                    case RotateMode.WorldAxisAdd:
-                    case RotateMode.LocalAxisAdd:
-                        endValue = startValue + _endValue;
                         break;
                 }
             };

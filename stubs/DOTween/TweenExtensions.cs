@@ -111,17 +111,5 @@ namespace DG.Tweening
             if (!_tween.isComplete)
                 _tween.isPlaying = _andPlay;
         }
-
-        // True until the tween is killed.
-        public static bool IsActive(this Tween _tween)
-        {
-            return _tween != null && !_tween.isKilled;
-        }
-
-        // True while the tween is alive, not paused and not complete.
-        public static bool IsPlaying(this Tween _tween)
-        {
-            return _tween != null && !_tween.isKilled && _tween.isPlaying;
-        }
     }
 }

@@ -136,15 +136,12 @@ namespace VoxelBusters.NativePlugins
 
     public enum eLeaderboardTimeScope
     {
-        TODAY,
-        WEEK,
         ALL_TIME
     }
 
     [Flags]
     public enum NotificationType
     {
-        None = 0,
         Alert = 1,
         Badge = 2,
         Sound = 4
@@ -153,12 +150,7 @@ namespace VoxelBusters.NativePlugins
     public enum eNotificationRepeatInterval
     {
         NONE,
-        MINUTE,
-        HOUR,
-        DAY,
-        WEEK,
-        MONTH,
-        YEAR
+        DAY
     }
 
     public class CrossPlatformNotification

@@ -141,11 +141,6 @@ namespace UnityEngine
             so.m_name = string.Empty;
             return so;
         }
-
-        public static T CreateInstance<T>() where T : ScriptableObject
-        {
-            return (T)CreateInstance(typeof(T));
-        }
     }
 
     public sealed class GameObject : Object
@@ -221,14 +216,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public Component GetComponent(Type _type)
-        {
-            foreach (Component c in m_components)
-                if (_type.IsInstanceOfType(c))
-                    return c;
-            return null;
-        }
-
         public T[] GetComponents<T>()
         {
             List<T> list = new List<T>();
@@ -298,15 +285,8 @@ namespace UnityEngine
 
         public GameObject gameObject { get { return m_gameObject; } }
         public Transform transform { get { return m_gameObject.transform; } }
-        public string tag { get { return m_gameObject.tag; } set { m_gameObject.tag = value; } }
-
-        public bool CompareTag(string _tag)
-        {
-            return m_gameObject.CompareTag(_tag);
-        }
 
         public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
-        public Component GetComponent(Type _type) { return m_gameObject.GetComponent(_type); }
         public T[] GetComponents<T>() { return m_gameObject.GetComponents<T>(); }
         public T GetComponentInChildren<T>(bool _includeInactive = false) { return m_gameObject.GetComponentInChildren<T>(_includeInactive); }
         public T[] GetComponentsInChildren<T>(bool _includeInactive = false) { return m_gameObject.GetComponentsInChildren<T>(_includeInactive); }
@@ -354,12 +334,6 @@ namespace UnityEngine
         public void StopCoroutine(IEnumerator _routine)
         {
             Engine.StopCoroutines(this, _routine);
-        }
-
-        public void StopCoroutine(Coroutine _routine)
-        {
-            if (_routine != null)
-                _routine.m_done = true;
         }
 
         /// <summary>Calls the named method (private too) after the delay in scaled seconds.</summary>

@@ -165,18 +165,11 @@ namespace UnityEngine
             public Color colorMin;
             public Color colorMax;
 
-            public MinMaxGradient(Color _color)
-            {
-                colorMin = colorMax = _color;
-            }
-
             public MinMaxGradient(Color _min, Color _max)
             {
                 colorMin = _min;
                 colorMax = _max;
             }
-
-            public Color color { get { return colorMax; } }
         }
     }
 
@@ -203,11 +196,6 @@ namespace UnityEngine
         {
             keys = _keys ?? new Keyframe[0];
             Array.Sort(keys, (a, b) => a.time.CompareTo(b.time));
-        }
-
-        public static AnimationCurve Linear(float _timeStart, float _valueStart, float _timeEnd, float _valueEnd)
-        {
-            return new AnimationCurve(new Keyframe(_timeStart, _valueStart), new Keyframe(_timeEnd, _valueEnd));
         }
 
         public float Evaluate(float _time)

@@ -12,7 +12,6 @@ namespace UnityEngine
         public static float deltaTime { get { return Engine.FrameTime * timeScale; } }
         public static float unscaledDeltaTime { get { return Engine.FrameTime; } }
         public static float time { get { return (float)Engine.s_time; } }
-        public static float unscaledTime { get { return (float)Engine.s_unscaledTime; } }
         public static float realtimeSinceStartup { get { return (float)Engine.s_unscaledTime; } }
         public static int frameCount { get { return Engine.s_frame; } }
     }
@@ -39,7 +38,6 @@ namespace UnityEngine
     public enum NetworkReachability
     {
         NotReachable,
-        ReachableViaCarrierDataNetwork,
         ReachableViaLocalAreaNetwork
     }
 
@@ -49,8 +47,8 @@ namespace UnityEngine
 
         public static int targetFrameRate { get; set; } = -1;
 
-        /// <summary>The bundle id; the default follows the product ids in IAPController.</summary>
-        public static string identifier { get; set; } = "com.miterix.tc4";
+        /// <summary>The bundle id; it follows the product ids in IAPController.</summary>
+        public static string identifier { get; } = "com.miterix.tc4";
 
         public static string dataPath { get { return AppContext.BaseDirectory; } }
 
@@ -110,25 +108,17 @@ namespace UnityEngine
     public static class PlayerPrefs
     {
         private static readonly Dictionary<string, int> s_ints = new Dictionary<string, int>();
-        private static readonly Dictionary<string, float> s_floats = new Dictionary<string, float>();
         private static readonly Dictionary<string, string> s_strings = new Dictionary<string, string>();
 
         private static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); } }
 
         public static int GetInt(string _key, int _default = 0) { return s_ints.TryGetValue(_key, out int v) ? v : _default; }
-        public static float GetFloat(string _key, float _default = 0f) { return s_floats.TryGetValue(_key, out float v) ? v : _default; }
         public static string GetString(string _key, string _default = "") { return s_strings.TryGetValue(_key, out string v) ? v : _default; }
 
         public static void SetInt(string _key, int _value)
         {
             DeleteKey(_key);
             s_ints[_key] = _value;
-        }
-
-        public static void SetFloat(string _key, float _value)
-        {
-            DeleteKey(_key);
-            s_floats[_key] = _value;
         }
 
         public static void SetString(string _key, string _value)
@@ -139,28 +129,24 @@ namespace UnityEngine
 
         public static bool HasKey(string _key)
         {
-            return s_ints.ContainsKey(_key) || s_floats.ContainsKey(_key) || s_strings.ContainsKey(_key);
+            return s_ints.ContainsKey(_key) || s_strings.ContainsKey(_key);
         }
 
         public static void DeleteKey(string _key)
         {
             s_ints.Remove(_key);
-            s_floats.Remove(_key);
             s_strings.Remove(_key);
         }
 
         public static void Save()
         {
             JsonObject root = new JsonObject();
-            JsonObject ints = new JsonObject(), floats = new JsonObject(), strings = new JsonObject();
+            JsonObject ints = new JsonObject(), strings = new JsonObject();
             foreach (KeyValuePair<string, int> p in s_ints)
                 ints[p.Key] = p.Value;
-            foreach (KeyValuePair<string, float> p in s_floats)
-                floats[p.Key] = p.Value;
             foreach (KeyValuePair<string, string> p in s_strings)
                 strings[p.Key] = p.Value;
             root["ints"] = ints;
-            root["floats"] = floats;
             root["strings"] = strings;
             Directory.CreateDirectory(Application.persistentDataPath);
             File.WriteAllText(FilePath, root.ToJsonString(new System.Text.Json.JsonSerializerOptions { WriteIndented = true }));
@@ -169,15 +155,12 @@ namespace UnityEngine
         internal static void Load()
         {
             s_ints.Clear();
-            s_floats.Clear();
             s_strings.Clear();
             if (!File.Exists(FilePath))
                 return;
             JsonNode root = JsonNode.Parse(File.ReadAllText(FilePath));
             foreach (KeyValuePair<string, JsonNode> p in root["ints"]?.AsObject() ?? new JsonObject())
                 s_ints[p.Key] = p.Value.GetValue<int>();
-            foreach (KeyValuePair<string, JsonNode> p in root["floats"]?.AsObject() ?? new JsonObject())
-                s_floats[p.Key] = p.Value.GetValue<float>();
             foreach (KeyValuePair<string, JsonNode> p in root["strings"]?.AsObject() ?? new JsonObject())
                 s_strings[p.Key] = p.Value.GetValue<string>();
         }

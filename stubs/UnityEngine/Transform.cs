@@ -21,11 +21,10 @@ namespace UnityEngine
 
         public Quaternion localRotation { get { return m_localRotation; } set { m_localRotation = value; } }
         public Quaternion rotation { get { return m_localRotation; } set { m_localRotation = value; } }
-        public Vector3 eulerAngles { get { return m_localRotation.eulerAngles; } set { m_localRotation = Quaternion.Euler(value); } }
         public Vector3 localEulerAngles { get { return m_localRotation.eulerAngles; } set { m_localRotation = Quaternion.Euler(value); } }
         public Vector3 localScale { get { return m_localScale; } set { m_localScale = value; } }
 
-        public Transform parent { get { return m_parent; } set { SetParent(value, true); } }
+        public Transform parent { get { return m_parent; } }
 
         public Transform root
         {

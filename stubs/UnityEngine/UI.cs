@@ -6,8 +6,6 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
 
-    public delegate void UnityAction<T0>(T0 _arg0);
-
     public delegate void UnityAction<T0, T1>(T0 _arg0, T1 _arg1);
 
     /// <summary>Runtime listeners; an exception in one is logged and the next still runs.</summary>
@@ -19,11 +17,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction _call)
         {
             m_listeners.Add(_call);
-        }
-
-        public void RemoveListener(UnityAction _call)
-        {
-            m_listeners.Remove(_call);
         }
 
         public void RemoveAllListeners()
