@@ -55,7 +55,21 @@ public class CoreJobsTests
         return Lifetime() - before;
     }
 
-    private static string SaveFile(Host _host)
+    // A level-2 game with a racer, three parked cars and cooldowns, saved by losing focus.
+    internal static void SaveWithRacer(Host _host)
+    {
+        GameController.Instance.CurrLevel = 2;
+        _host.Execute("tap LevelClose");
+        _host.Execute("tap Buy");
+        _host.Execute("tap Buy");
+        _host.Execute("drag Car2 Spot4");
+        _host.Execute("drag Car0 Start");
+        CM_AdController.Instance.CurrFreeCarCooldown = 900;
+        GameController.Instance.FreeSpinCooldown = 500;
+        _host.Execute("pause");
+    }
+
+    internal static string SaveFile(Host _host)
     {
         return Path.Combine(_host.DataDir, "data.txt");
     }
@@ -339,15 +353,7 @@ public class CoreJobsTests
     public void Job15_SaveAndLoad()
     {
         Host host = Tutored();
-        GameController.Instance.CurrLevel = 2;
-        host.Execute("tap LevelClose");
-        host.Execute("tap Buy");
-        host.Execute("tap Buy");
-        host.Execute("drag Car2 Spot4");
-        host.Execute("drag Car0 Start");
-        CM_AdController.Instance.CurrFreeCarCooldown = 900;
-        GameController.Instance.FreeSpinCooldown = 500;
-        host.Execute("pause");
+        SaveWithRacer(host);
         string text = File.ReadAllText(SaveFile(host));
         Assert.DoesNotContain("parkingSpotsData", text);
         Assert.True(ReadSave(host).parkingSpotsData[0].carData.isRacing);

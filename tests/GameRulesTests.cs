@@ -169,16 +169,8 @@ public class GameRulesTests
     {
         Host host = TestGame.Start();
         TestGame.PlayTutorial(host);
-        GameController.Instance.CurrLevel = 2;
-        host.Execute("tap LevelClose");
-        host.Execute("tap Buy");
-        host.Execute("tap Buy");
-        host.Execute("drag Car2 Spot4");
-        host.Execute("drag Car0 Start");
-        CM_AdController.Instance.CurrFreeCarCooldown = 900;
-        GameController.Instance.FreeSpinCooldown = 500;
-        host.Execute("pause");
-        string text = File.ReadAllText(Path.Combine(host.DataDir, "data.txt"));
+        CoreJobsTests.SaveWithRacer(host);
+        string text = File.ReadAllText(CoreJobsTests.SaveFile(host));
         Assert.DoesNotContain("{", text);
         Assert.Equal(text, EncryptionHelper.Encrypt(EncryptionHelper.Decrypt(text)));
         GameData saved = CoreJobsTests.ReadSave(host);
