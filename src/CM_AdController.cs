@@ -464,8 +464,9 @@ public class CM_AdController : MonoBehaviour
 			GameController.Instance.hypermodeTimeRemainingParent.gameObject.SetActive(false);
 			GameController.Instance.hypermodeButtonImg.GetComponent<UnityEngine.UI.Button>().interactable = true;
 
-			// The timer is reset so the next use starts with the full duration.
-			currHypermodeDuration = hypermodeDuration;
+			// The timer is cleared so a saved game doesn't resume a finished hyper mode; the next
+			// video sets the full duration.
+			currHypermodeDuration = 0;
 
 			hypermodeFinished = true;
 

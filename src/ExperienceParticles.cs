@@ -24,14 +24,12 @@ public class ExperienceParticles : MonoBehaviour
             if(canGiveExp)
             {
                 canGiveExp = false;
+                transform.DOScale(0.01f, 1f).SetDelay(0.5f).SetAutoKill(true).OnKill(delegate
+                {
+                    transform.localScale = Vector3.one;
+                    ObjectPoolManager.Instance.RemoveObject(gameObject);
+                });
             }
-            // Runs each frame inside the threshold, so repeated scale tweens can stack before the
-            // pool removes the object.
-            transform.DOScale(0.01f, 1f).SetDelay(0.5f).SetAutoKill(true).OnKill(delegate
-            {
-                transform.localScale = Vector3.one;
-                ObjectPoolManager.Instance.RemoveObject(gameObject);
-            });
         }
     }
 

@@ -533,7 +533,7 @@ public partial class GameController : MonoBehaviour
             int refLevel = GetHighestCarLevel();
 
             // if current level is higher that the reference level by 5 - then count 1/2 of the purchases
-            if(_carLevel / Mathf.Clamp(refLevel - 4, 1, 100) >= 0.5f)
+            if((float)_carLevel / Mathf.Clamp(refLevel - 4, 1, 100) >= 0.5f)
             {
                 CarsPurchased += 1;
             }

@@ -94,6 +94,7 @@ public class ImprovedRateUsPrompt : MonoBehaviour
         isActive = false;
         canRequest = false;
         PlayerPrefs.SetInt("RateUs_CanRequest", 0);
+        PlayerPrefs.SetInt("RateUs_TryCount", 0);
         PlayerPrefs.Save();
         Invoke("DelayedHide", 1);
     }

@@ -159,6 +159,7 @@ public class LevelManager : MonoBehaviour
             {
                 PlayerPrefs.SetInt(levelUnlockedPrefix + i, 1);
             }
+            PlayerPrefs.SetInt(hasBeenClickedPrefix + i, level.hasBeenClicked ? 1 : 0);
             i++;
         }
         PlayerPrefs.SetInt(saveExistsKey, 1);
@@ -171,6 +172,7 @@ public class LevelManager : MonoBehaviour
         {
             // Load checks only that a key exists, not its value.
             level.unlocked = PlayerPrefs.HasKey(levelUnlockedPrefix + i);
+            level.hasBeenClicked = PlayerPrefs.GetInt(hasBeenClickedPrefix + i, 0) == 1;
             i++;
         }
     }

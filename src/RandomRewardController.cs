@@ -157,9 +157,8 @@ public class RandomRewardController : MonoBehaviour
 
     private int GetCarLevel()
     {
-        // The base level is half of (highest level minus 4), using integer division, so CeilToInt
-        // has no effect: highest level 13 gives 9 / 2 = 4.
-        int previousCeilVal = Mathf.CeilToInt((GameController.Instance.GetHighestCarLevel() - 4) / 2);
+        // The base level is half of (highest level minus 4), rounded up: highest level 13 gives 5.
+        int previousCeilVal = Mathf.CeilToInt((GameController.Instance.GetHighestCarLevel() - 4) / 2f);
 
         int minVal = 0;
         int maxVal = 0;

@@ -61,7 +61,7 @@ public class UpgradeCarPopup : MonoBehaviour
         upgrade.SetActive(true);
         rewardVidBtn.SetActive(true);
         gameObject.SetActive(true);
-        bgAnim.DOPlayForwardAllById("Unlock");
+        bgAnim.DOPlayForwardAllById("UpgradeCar");
         //get cars sprite
         currentCar.sprite = _objectToUnlock;
         currentUpgradeCar.sprite = _objectToUnlock;
@@ -90,7 +90,7 @@ public class UpgradeCarPopup : MonoBehaviour
         }
         upgradesShown++;
 
-        bgAnim.DOPlayBackwardsAllById("Unlock");
+        bgAnim.DOPlayBackwardsAllById("UpgradeCar");
         // closed is false only after CompletedAd, so the shop is hidden only when the popup closes
         // itself after an ad.
         if (!closed)

@@ -213,4 +213,18 @@ public class AdRulesTests
         Assert.True(host.CanTap(host.FindButton("ShopBuy3")));
         TestGame.NoExceptions();
     }
+
+    // CM_AdController: a finished hyper mode is not saved as time left, so a restart starts none.
+    [Fact]
+    public void FinishedHyperModeIsNotResumed()
+    {
+        Host host = TestGame.Start();
+        TestGame.PlayTutorial(host);
+        host.Execute("wait 30");
+        host.Execute("tap Hyper");
+        Assert.DoesNotContain("hyper mode", host.Execute("wait 61"));
+        host = TestGame.Restart(host);
+        Assert.DoesNotContain("hyper mode", host.Execute("wait 1"));
+        TestGame.NoExceptions();
+    }
 }

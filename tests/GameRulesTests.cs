@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Alrenix.CarMerger;
 using Play;
 using UnityEngine;
@@ -188,6 +189,102 @@ public class GameRulesTests
             again.currentCurrencyVal * Math.Pow(10, again.currentCurrencyExp) - again.lifetimeEarningsVal * Math.Pow(10, again.lifetimeEarningsExp), 2);
         Assert.Equal(saved.freeCarAdCooldown, again.freeCarAdCooldown, 0);
         Assert.Equal(saved.freeSpinCooldown, again.freeSpinCooldown, 0);
+        TestGame.NoExceptions();
+    }
+
+    // Rule: a bought car counts toward the upgrade offer when its level is at least half of (highest level less 4).
+    [Fact]
+    public void CountedPurchases()
+    {
+        Host host = TestGame.Start();
+        TestGame.PlayTutorial(host);
+        GameController gc = GameController.Instance;
+        for (int i = 2; i <= 10; i++)
+        {
+            gc.UnlockCar(i, false);
+        }
+        gc.CurrCurrency = 1e6;
+        host.Execute("tap Shop");
+        host.Execute("tap ShopBuy2");
+        Assert.Equal(0, gc.CarsPurchased);
+        host.Execute("tap ShopBuy3");
+        Assert.Equal(1, gc.CarsPurchased);
+        TestGame.NoExceptions();
+    }
+
+    // Rule: a crate's level lies within two of half of (highest level less 4), rounded up: 3 to 7 at highest level 13.
+    [Fact]
+    public void CrateLevelRange()
+    {
+        TestGame.Start();
+        GameController.Instance.UnlockCar(13, false);
+        RandomRewardController crates = Resources.FindObjectsOfTypeAll(typeof(RandomRewardController)).Cast<RandomRewardController>().Single();
+        MethodInfo getCarLevel = typeof(RandomRewardController).GetMethod("GetCarLevel", BindingFlags.NonPublic | BindingFlags.Instance);
+        int[] levels = Enumerable.Range(0, 200).Select(_ => (int)getCarLevel.Invoke(crates, null)).ToArray();
+        Assert.Equal((3, 7), (levels.Min(), levels.Max()));
+    }
+
+    // Rule: an experience particle goes back to its pool once, so the pool hands out distinct particles.
+    [Fact]
+    public void ExpParticleReturnsToPoolOnce()
+    {
+        Host host = TestGame.Start();
+        host.Execute("tap Buy");
+        host.Execute("tap Buy");
+        host.Execute("drag Car1 Car0");
+        host.Run(3);
+        GameObject prefab = (GameObject)typeof(Car).GetField("expParticlesPrefab", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(host.FindCar(0));
+        Assert.Equal(6, Enumerable.Range(0, 6).Select(_ => ObjectPoolManager.Instance.SpawnObject(prefab)).Distinct().Count());
+        TestGame.NoExceptions();
+    }
+
+    // Rule: after each Later the rate-us prompt stays away for 3 requests, the second time too.
+    [Fact]
+    public void RateUsLaterWaitsEachTime()
+    {
+        Host host = TestGame.Start();
+        for (int later = 0; later < 2; later++)
+        {
+            ImprovedRateUsPrompt.Instance.RequestRateUs();
+            Assert.Contains("Popup RateUs", host.Show());
+            host.Execute("tap RateLater");
+            for (int i = 0; i < 3; i++)
+            {
+                ImprovedRateUsPrompt.Instance.RequestRateUs();
+                Assert.DoesNotContain("Popup RateUs", host.Execute("wait 1"));
+            }
+        }
+        TestGame.NoExceptions();
+    }
+
+    // Rule: the upgrade offer opens and closes alone: an unlock popup open beside it stays open.
+    [Fact]
+    public void UpgradeOfferClosesAlone()
+    {
+        Host host = TestGame.Start();
+        TestGame.PlayTutorial(host);
+        GameController.Instance.CurrCurrency = 1e6;
+        GameController.Instance.CarsPurchased = 4;
+        GameController.Instance.UnlockCar(5);
+        host.Execute("tap Shop");
+        Assert.Contains("Popup Upgrade", host.Execute("tap ShopBuy1"));
+        string closed = host.Execute("tap UpgradeClose");
+        Assert.DoesNotContain("Popup Upgrade", closed);
+        Assert.Contains("Popup Unlock: [Car5]", closed);
+        TestGame.NoExceptions();
+    }
+
+    // Rule, cohort PrestigeMode: a visited area's badge stays gone after a restart.
+    [Fact]
+    public void VisitedAreaBadgeIsSaved()
+    {
+        Host host = TestGame.Start("PrestigeMode");
+        GameController.Instance.UnlockCar(14, false);
+        LevelManager.Instance.UpdateUnlockRequirements();
+        host.Execute("tap Area1");
+        Assert.Contains("Area Area2", host.Execute("wait 2"));
+        host = TestGame.Restart(host);
+        Assert.Contains("Area0(!) Area1 ", host.Show());
         TestGame.NoExceptions();
     }
 }

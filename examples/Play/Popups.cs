@@ -58,8 +58,7 @@ namespace Play
         {
             GameObject root = Obj("UpgradePopup", _canvas);
             UpgradeCarPopup popup = root.AddComponent<UpgradeCarPopup>();
-            // The script plays its panel by the unlock popup's id.
-            DOTweenAnimation bg = Anim(root, "Unlock");
+            DOTweenAnimation bg = Anim(root, "UpgradeCar");
             GameObject upgrade = Obj("Upgrade", root.transform);
             Text("Title", upgrade.transform, "Upgrade your new car?");
             Image current = ContentImage("CurrentCar", upgrade.transform);
