@@ -196,10 +196,7 @@ public class AdRulesTests
         Host host = TestGame.Start();
         TestGame.PlayTutorial(host);
         GameController gc = GameController.Instance;
-        for (int i = 2; i <= 8; i++)
-        {
-            gc.UnlockCar(i, false);
-        }
+        TestGame.UnlockCarsUpTo(8);
         gc.CurrCurrency = 3600;
         gc.carDiscountCounter[4] = 1;
         host.Execute("tap Shop");

@@ -40,10 +40,7 @@ public class FeatureJobsTests
     {
         Host host = TestGame.Start();
         TestGame.PlayTutorial(host);
-        for (int i = 2; i <= 8; i++)
-        {
-            GameController.Instance.UnlockCar(i, false);
-        }
+        TestGame.UnlockCarsUpTo(8);
         GameController.Instance.CurrCurrency = 1000;
         CM_AdController.Instance.CurrFreeCarCooldown = 900;
         host.Frames(2);
@@ -70,10 +67,7 @@ public class FeatureJobsTests
     {
         Host host = TestGame.Start("DiscountRV");
         TestGame.PlayTutorial(host);
-        for (int i = 2; i <= 8; i++)
-        {
-            GameController.Instance.UnlockCar(i, false);
-        }
+        TestGame.UnlockCarsUpTo(8);
         GameController.Instance.CurrCurrency = 1e6;
         host.Frames(2);
 

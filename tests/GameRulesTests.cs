@@ -199,10 +199,7 @@ public class GameRulesTests
         Host host = TestGame.Start();
         TestGame.PlayTutorial(host);
         GameController gc = GameController.Instance;
-        for (int i = 2; i <= 10; i++)
-        {
-            gc.UnlockCar(i, false);
-        }
+        TestGame.UnlockCarsUpTo(10);
         gc.CurrCurrency = 1e6;
         host.Execute("tap Shop");
         host.Execute("tap ShopBuy2");

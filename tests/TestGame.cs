@@ -53,6 +53,15 @@ internal static class TestGame
         Assert.Equal(TutorialController.TutorialStage.Free, TutorialController.Instance.tutStage);
     }
 
+    /// <summary>Unlocks car levels 2 to _highest without their popups, as merges up to it would.</summary>
+    public static void UnlockCarsUpTo(int _highest)
+    {
+        for (int i = 2; i <= _highest; i++)
+        {
+            GameController.Instance.UnlockCar(i, false);
+        }
+    }
+
     public static void NoExceptions()
     {
         Assert.Equal(0, Engine.ExceptionCount);
