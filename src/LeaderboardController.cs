@@ -24,9 +24,10 @@ public class LeaderboardController : MonoBehaviour
 
     void Awake()
     {
-        // The component removes itself on Awake, so Start and the rest never run from this
-        // instance.
-        Destroy(this);
+        if (Instance == null)
+        {
+            Instance = this;
+        }
     }
 
     void Start()

@@ -13,8 +13,8 @@ public class LeaderboardUpdater : MonoBehaviour
 
     void Start()
     {
-        // Destroys its own GameObject at Start, so no periodic updates run.
-        Destroy(gameObject);
+        waitForSeconds = new WaitForSeconds(updatePeriod);
+        LateStart();
     }
 
     void LateStart()
@@ -35,8 +35,6 @@ public class LeaderboardUpdater : MonoBehaviour
         while (updateEnabled)
         {
             UpdateScore();
-            // waitForSeconds is never assigned, so this yields null and resumes next frame instead
-            // of waiting updatePeriod.
             yield return waitForSeconds;
         }
     }

@@ -244,7 +244,7 @@ public class FeatureJobsTests
         TestGame.NoExceptions();
     }
 
-    // Job 20: the settings menu opens and closes; sound and language survive a restart; the store is asked; the leaderboard is switched off.
+    // Job 20: the settings menu opens and closes; sound and language survive a restart; the store is asked; the leaderboard shows the score the updater reported.
     [Fact]
     public void Job20_SettingsMenu()
     {
@@ -264,11 +264,14 @@ public class FeatureJobsTests
         Assert.Contains("[SoundOff] | Français", menu);
         Assert.True(AudioController.Muted);
         Assert.Contains(" Premium ", menu);
-        TestGame.NoExceptions();
+        Assert.Contains("Meanwhile: leaderboard: ", host.Execute("tap Leaderboard"));
 
-        host.Execute("tap Leaderboard");
-        Assert.Equal(1, Engine.ExceptionCount);
-        Assert.Single(Engine.Log, l => l.StartsWith("Exception: NullReferenceException"));
+        host.Execute("tap MenuClose");
+        TestGame.PlayTutorial(host);
+        host.Execute("wait 121");
+        host.Execute("tap MenuButton");
+        Assert.Contains("Meanwhile: leaderboard: LifetimeEarnings " + GameController.Instance.LifetimeEarnings.ToLong(), host.Execute("tap Leaderboard"));
+        TestGame.NoExceptions();
     }
 
     // Job 21: the rate-us prompt shows on request; Later brings it back after 3 more requests; Rate and Never end it for good.

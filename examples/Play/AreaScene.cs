@@ -158,7 +158,7 @@ namespace Play
             RandomRewardController rewards = Obj("RandomRewardController", null).AddComponent<RandomRewardController>();
             Set(rewards, "crateSprite", Placeholders.Sprite("Crate"));
             Set(rewards, "goldTruck", goldTruck);
-            Obj("LeaderboardController", null).AddComponent<LeaderboardController>();
+            Obj("LeaderboardController", null).AddComponent<LeaderboardController>().leaderboardID = "LifetimeEarnings";
             Obj("LeaderboardUpdater", null).AddComponent<LeaderboardUpdater>();
 
             // The save

@@ -169,7 +169,7 @@ namespace Play
             lastNoticeCount = count;
         }
 
-        /// <summary>What passed over the screen since it was last printed: ads, the store, pages opened.</summary>
+        /// <summary>What passed over the screen since it was last printed: ads, the store, pages and the leaderboard opened.</summary>
         private void AppendMeanwhile(StringBuilder _sb)
         {
             List<string> log = Engine.Log;
@@ -196,6 +196,10 @@ namespace Play
                 else if (line.StartsWith("BillingStore: "))
                 {
                     seen.Add("store: " + line.Substring(14));
+                }
+                else if (line.StartsWith("NPBinding: leaderboard shown: "))
+                {
+                    seen.Add("leaderboard: " + line.Substring(30));
                 }
                 else if (line.StartsWith("OpenURL: "))
                 {

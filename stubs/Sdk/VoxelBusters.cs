@@ -1,7 +1,9 @@
 // Stand-in for the VoxelBusters native plug-in (NPBinding and its VoxelBusters namespaces): a plain
-// stand-in written from its callers in src/. Game services (sign-in, leaderboards) are not
-// available; scheduled local notifications are kept; the open alert dialog is kept for the host to
-// answer; the store link goes to Application.OpenURL.
+// stand-in written from its callers in src/. Game services are a sign-in service stand-in: sign-in
+// always succeeds, reported scores are kept under their leaderboard ids while signed in, and the
+// shown leaderboard is logged with its scores for the host to print; scheduled local notifications
+// are kept; the open alert dialog is kept for the host to answer; the store link goes to
+// Application.OpenURL.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -55,45 +57,64 @@ public static class NPBinding
 
     public static class GameServices
     {
-        private const string Unavailable = "Game services are not available";
+        private const string NotSignedIn = "The local user is not signed in";
+
+        /// <summary>
+        /// The scores kept by the service, under their leaderboards' global ids.
+        /// </summary>
+        private static readonly Dictionary<string, long> Scores = new Dictionary<string, long>();
 
         public static class LocalUser
         {
-            public static bool IsAuthenticated
-            {
-                get { return false; }
-            }
+            public static bool IsAuthenticated { get; private set; }
 
+            /// <summary>
+            /// Signs the local user in and calls back with success.
+            /// </summary>
             public static void Authenticate(Action<bool, string> _onCompletion)
             {
+                IsAuthenticated = true;
                 if (_onCompletion != null)
-                    _onCompletion(false, Unavailable);
+                    _onCompletion(true, null);
             }
         }
 
         public static bool IsAvailable()
         {
-            return false;
+            return true;
+        }
+
+        public static Leaderboard CreateLeaderboardWithGlobalID(string _globalID)
+        {
+            return new Leaderboard(_globalID);
         }
 
         /// <summary>
-        /// No leaderboard can be made: null.
+        /// Puts the leaderboard with this id, or every leaderboard for an empty id, on screen with
+        /// its kept scores.
         /// </summary>
-        public static Leaderboard CreateLeaderboardWithGlobalID(string _globalID)
-        {
-            return null;
-        }
-
         public static void ShowLeaderboardUIWithGlobalID(string _globalID, eLeaderboardTimeScope _timeScope, Action<string> _onCompletion)
         {
+            List<string> _shown = new List<string>();
+            foreach (KeyValuePair<string, long> _score in Scores)
+            {
+                if (string.IsNullOrEmpty(_globalID) || _score.Key == _globalID)
+                    _shown.Add(_score.Key + " " + _score.Value);
+            }
+            Debug.Log("NPBinding: leaderboard shown: " + (_shown.Count > 0 ? string.Join(", ", _shown) : "no scores"));
             if (_onCompletion != null)
-                _onCompletion(Unavailable);
+                _onCompletion(null);
         }
 
+        /// <summary>
+        /// Keeps the score under its id when the local user is signed in.
+        /// </summary>
         public static void ReportScoreWithGlobalID(string _globalID, long _score, Action<bool, string> _onCompletion)
         {
+            if (LocalUser.IsAuthenticated)
+                Scores[_globalID] = _score;
             if (_onCompletion != null)
-                _onCompletion(false, Unavailable);
+                _onCompletion(LocalUser.IsAuthenticated, LocalUser.IsAuthenticated ? null : NotSignedIn);
         }
     }
 
@@ -128,6 +149,12 @@ namespace VoxelBusters.NativePlugins
 {
     public class Leaderboard
     {
+        public readonly string GlobalID;
+
+        public Leaderboard(string _globalID)
+        {
+            GlobalID = _globalID;
+        }
     }
 
     public class Score
