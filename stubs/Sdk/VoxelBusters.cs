@@ -86,7 +86,7 @@ public static class NPBinding
 
         public static Leaderboard CreateLeaderboardWithGlobalID(string _globalID)
         {
-            return new Leaderboard(_globalID);
+            return new Leaderboard();
         }
 
         /// <summary>
@@ -149,12 +149,6 @@ namespace VoxelBusters.NativePlugins
 {
     public class Leaderboard
     {
-        public readonly string GlobalID;
-
-        public Leaderboard(string _globalID)
-        {
-            GlobalID = _globalID;
-        }
     }
 
     public class Score
