@@ -23,7 +23,7 @@ public class GameData
 
     /// <summary>
     /// Wraps DateTime as a UTC file-time long so JsonUtility, which cannot serialize DateTime, can
-    /// round-trip it through timeString.
+    /// round-trip it through timeString. It comes back as local time, the clock UnbiasedTime reads.
     /// </summary>
     [Serializable]
     private struct JsonDateTime
@@ -32,7 +32,7 @@ public class GameData
 
         public static implicit operator DateTime(JsonDateTime jdt)
         {
-            return DateTime.FromFileTimeUtc(jdt.value);
+            return DateTime.FromFileTime(jdt.value);
         }
 
         public static implicit operator JsonDateTime(DateTime dt)

@@ -352,6 +352,10 @@ public class CoreJobsTests
     [Fact]
     public void Job15_SaveAndLoad()
     {
+        // Away time is worked out on the device's local clock, here not in UTC.
+        string zone = Environment.GetEnvironmentVariable("TZ");
+        Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+        TimeZoneInfo.ClearCachedData();
         Host host = Tutored();
         SaveWithRacer(host);
         string text = File.ReadAllText(SaveFile(host));
@@ -376,6 +380,8 @@ public class CoreJobsTests
         Assert.Equal(TutorialController.TutorialStage.Free, TutorialController.Instance.tutStage);
         Assert.Equal(900, CM_AdController.Instance.CurrFreeCarCooldown, 0);
         Assert.Equal(500, GameController.Instance.FreeSpinCooldown, 0);
+        Environment.SetEnvironmentVariable("TZ", zone);
+        TimeZoneInfo.ClearCachedData();
         Assert.True(NextLap(host) > 0);
         TestGame.NoExceptions();
     }

@@ -1,5 +1,5 @@
 // Stand-in for the UnbiasedTime plug-in (a clock the player cannot wind): a plain stand-in written
-// from its callers in src/. It reads the machine's clock in UTC, as the save keeps its time in UTC.
+// from its callers in src/. It reads the machine's local clock.
 using System;
 
 public class UnbiasedTime
@@ -8,6 +8,6 @@ public class UnbiasedTime
 
     public DateTime Now()
     {
-        return DateTime.UtcNow;
+        return DateTime.Now;
     }
 }
