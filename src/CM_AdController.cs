@@ -148,7 +148,7 @@ public class CM_AdController : MonoBehaviour
 	{
 		get
 		{
-			return hypermodeDuration - currHypermodeDuration;
+			return currHypermodeDuration;
 		}
 	}
 
@@ -375,11 +375,10 @@ public class CM_AdController : MonoBehaviour
 			return false;
 
 		withHypermodeAnimation = true;
+		callbackFunction = _function;
 
 		CompletedHypermodeVideo(true);
 
-		// Set after the completion step has run, so the callback is stored but not called here.
-		callbackFunction = _function;
 		justShownAd = true;
 
 		return hypermodeSuccess;
@@ -401,6 +400,7 @@ public class CM_AdController : MonoBehaviour
 			if(callbackFunction != null)
             {
 				Debug.Log("xxz, CM_AdController.CompletedHypermodeVideo(Boolean) -> 2");
+				callbackFunction();
             }
 		    // Only a video-started hyper mode resets the timer to the full duration. A resumed one
 		    // keeps the time it had left.

@@ -105,10 +105,10 @@ public class IdleEarningsPopupController : MonoBehaviour
         // early by setting currLoadTime to 7.5.
         while (currLoadTime < 7.5f)
         {
-            // A watched ad leaves the loop without clearing isRunningAdLoad, so later calls return
-            // at once.
+            // A watched ad leaves the loop and lets a later call run again.
             if (watchedIdleAd)
             {
+                isRunningAdLoad = false;
                 yield break;
             }
 

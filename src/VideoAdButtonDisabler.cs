@@ -17,12 +17,14 @@ public class VideoAdButtonDisabler : MonoBehaviour
     public bool idleEarnings;
     public bool shopNotification = true;
     private Tween shopNotAnim;
+    private CoroutineHandle hyperBtnAnim;
+    private CoroutineHandle availableAdCheck;
 
     // Use this for initialization
     private void Start()
     {
         if(hyperMode){
-            Timing.RunCoroutine(HyperBtnAnim());
+            hyperBtnAnim = Timing.RunCoroutine(HyperBtnAnim());
         }
 
         if(shopNotification)
@@ -30,7 +32,7 @@ public class VideoAdButtonDisabler : MonoBehaviour
             shopNotAnim = transform.DOScale(1.1f, 0.25f).SetEase(Ease.InOutQuad).SetLoops(-1, LoopType.Yoyo).SetAutoKill();
         }
 
-        Timing.RunCoroutine(AvailableAdCheck());
+        availableAdCheck = Timing.RunCoroutine(AvailableAdCheck());
 
         // A shop notification button always starts hidden and is only revealed by the periodic
         // check, so the first reveal waits checkTime seconds.
@@ -43,6 +45,13 @@ public class VideoAdButtonDisabler : MonoBehaviour
     public void StopTween()
     {
         shopNotAnim.Kill(false);
+    }
+
+    // The endless checks would outlive the button, so they end with it.
+    private void OnDestroy()
+    {
+        Timing.KillCoroutines(hyperBtnAnim);
+        Timing.KillCoroutines(availableAdCheck);
     }
 
     private IEnumerator<float> AvailableAdCheck()
@@ -79,9 +88,10 @@ public class VideoAdButtonDisabler : MonoBehaviour
                 if(CM_AdController.Instance.CanGetFreeCar && Ad.Instance.RewardAdIsAvailable())
                 {
                     // The pulse tween is rebuilt only on the hidden-to-shown step, so a button
-                    // already visible gets no second loop.
+                    // already visible gets no second loop; the old loop is stopped first.
                     if(!gameObject.activeSelf)
                     {
+                        StopTween();
                         shopNotAnim = transform.DOScale(1.1f, 0.25f).SetEase(Ease.InOutQuad).SetLoops(-1, LoopType.Yoyo).SetAutoKill();
                         gameObject.SetActive(true);
                     }

@@ -92,11 +92,15 @@ public class FeatureJobsTests
         string hyper = host.Execute("tap Hyper");
         Assert.Contains("per second 25.85", hyper);
         Assert.Contains("hyper mode 0:59", hyper);
+        Assert.True(CM_AdController.Instance.HypermodeTimeLeft > 59f);
         Assert.Contains("hyper mode 0:29", host.Execute("wait 30"));
         string after = host.Execute("wait 30");
         Assert.DoesNotContain("hyper mode", after);
         Assert.Contains("per second 12.92", after);
         Assert.Contains(" Hyper ", after);
+        bool called = false;
+        Assert.True(CM_AdController.Instance.ShowHypermodeVideo(() => called = true));
+        Assert.True(called);
         TestGame.NoExceptions();
     }
 
@@ -498,6 +502,22 @@ public class FeatureJobsTests
         host.Run(1.5f);
         Assert.False(InformationPopupController.Instance.IsActive);
         Assert.Contains(" Hyper ", host.Execute("wait 30"));
+        TestGame.UnlockCarsUpTo(5);
+        CM_AdController.Instance.CanGetFreeCar = true;
+        host.Execute("tap Shop");
+        host.Execute("tap ShopClose");
+        for (int i = 0; i < 2; i++)
+        {
+            CM_AdController.Instance.CanGetFreeCar = false;
+            host.Execute("wait 30");
+            Assert.False(host.Scenes.ShopBadge.activeSelf);
+            CM_AdController.Instance.CanGetFreeCar = true;
+            host.Execute("wait 30");
+            Assert.True(host.Scenes.ShopBadge.activeSelf);
+        }
+        host.Execute("tap Shop");
+        host.Execute("tap ShopClose");
+        Assert.False(DG.Tweening.DOTween.IsTweening(host.Scenes.ShopBadge.transform));
 
         GameController.Instance.UnlockCar(14, false);
         LevelManager.Instance.UpdateUnlockRequirements();

@@ -138,9 +138,12 @@ namespace FenvaZo
                 return;
 
             Debug.Log("Interstitial ad for ad unit " + _adUnit + " expired. Reloading ...");
-            // An expired ad is requested again only under AutoFetch.
+            // An expired ad is requested again only under AutoFetch; otherwise the unit is marked not
+            // loaded.
             if (DalmevanAds.AutoFetch)
                 Fetch();
+            else
+                IsLoaded = false;
         }
 
         void OnMoPubFailedEvent(string errorMsg)

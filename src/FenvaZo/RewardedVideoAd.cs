@@ -174,6 +174,8 @@ namespace FenvaZo
             Debug.Log("Rewarded video expired for ad unit " + _adUnit);
             if (DalmevanAds.AutoFetch)
                 Fetch();
+            else
+                _loaded = false;
         }
 
         /// <summary>

@@ -7,7 +7,7 @@ namespace MEC
 {
     public struct CoroutineHandle
     {
-        private readonly int m_id;
+        internal readonly int m_id;
 
         internal CoroutineHandle(int _id)
         {
@@ -29,6 +29,7 @@ namespace MEC
         private class Routine
         {
             public IEnumerator<float> body;
+            public int id;
             public float resumeAt;
             public int frame;
         }
@@ -49,10 +50,16 @@ namespace MEC
         /// <summary>Runs to the first yield at once.</summary>
         public static CoroutineHandle RunCoroutine(IEnumerator<float> _coroutine)
         {
-            Routine r = new Routine { body = _coroutine };
+            Routine r = new Routine { body = _coroutine, id = ++s_nextId };
             if (Step(r))
                 s_routines.Add(r);
-            return new CoroutineHandle(++s_nextId);
+            return new CoroutineHandle(r.id);
+        }
+
+        /// <summary>Ends the coroutine of this handle; returns how many were ended (0 or 1).</summary>
+        public static int KillCoroutines(CoroutineHandle _handle)
+        {
+            return s_routines.RemoveAll(r => r.id == _handle.m_id);
         }
 
         private static bool Step(Routine _r)

@@ -52,9 +52,13 @@ namespace Alrenix.ComboPool.Ads
         {
             Debug.Log("xxz, Alrenix.ComboPool.Ads.Ad.ShowInterstitialAd(Action) : Void");
 
-            // In the test setup _onComplete is never called.
+            // In the test setup no interstitial is shown and _onComplete is called at once.
             if (VoodooTest.Instance)
+            {
+                if (_onComplete != null)
+                    _onComplete();
                 return;
+            }
 
             VoodooSauce.ShowInterstitial(_onComplete);
         }
