@@ -263,6 +263,9 @@ public class Car : MonoBehaviour
 
             if (!detonateFromClick)
                 yield return Timing.WaitForSeconds(UnityEngine.Random.Range(0.25f, 2f));
+            // A tap during the wait has opened the gift already.
+            if (pressedGiftBox)
+                yield break;
 
             giftAnim.DORestartById("GiftAnimation");
 

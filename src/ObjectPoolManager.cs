@@ -116,10 +116,9 @@ public class ObjectPoolManager : MonoBehaviour
         }
         else
         {
-            // On first use a pool is made and a fresh copy returned without applying position,
-            // scale or rotation.
+            // On first use a pool is made, and its copy is placed like any other.
             CreateNewObjectPool(_objectToSpawn);
-            return activeObjectPools[GetObjectPoolName(_objectToSpawn.name)].GetObject();
+            return SpawnObject(_objectToSpawn, _spawnPos, _spawnScale, _spawnRot);
         }
     }
 

@@ -470,6 +470,12 @@ public class FeatureJobsTests
         host.Run(1f);
         Assert.False(fresh.activeSelf);
         Assert.Equal(pooled.transform.parent, fresh.transform.parent);
+
+        GameObject other = new GameObject("Mark");
+        Engine.MakePrefab(other);
+        Quaternion turned = Quaternion.Euler(0f, 0f, 90f);
+        GameObject placed = pool.SpawnObject(other, Vector3.one, Vector3.one * 2f, turned);
+        Assert.Equal((Vector3.one, Vector3.one * 2f, turned), (placed.transform.position, placed.transform.localScale, placed.transform.rotation));
         TestGame.NoExceptions();
     }
 
