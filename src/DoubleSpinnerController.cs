@@ -85,13 +85,14 @@ public class DoubleSpinnerController : MonoBehaviour
 
     public void PressedSpinButton()
     {
-        // canSpin is false from the end of a spin until the snap tween is killed, so presses
-        // during snapping are ignored.
+        // canSpin is false from the press until the snap tween is killed, so presses during a
+        // spin or its snapping are ignored.
         if (!canSpin)
             return;
 
         spinnerRing = SpinnerRing.Inner;
         isSpinning = true;
+        canSpin = false;
     }
 
     public void PressedBonusSpinButton()
@@ -101,6 +102,7 @@ public class DoubleSpinnerController : MonoBehaviour
 
         spinnerRing = SpinnerRing.Outer;
         isSpinning = true;
+        canSpin = false;
     }
 
     public void Update()
@@ -196,6 +198,8 @@ public class DoubleSpinnerController : MonoBehaviour
                         rewardsToSpin = outerRingRewardsContainer;
                         break;
                 }
+                // The spin counts on from the ring's own angle, so the snap goes to the segment shown.
+                angleRotated = ringToSpin.localEulerAngles.z;
             }
 
             // Speed falls linearly from spinSpeed to 0 over spinTime and is then shaped by the

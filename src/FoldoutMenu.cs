@@ -50,8 +50,13 @@ public class FoldoutMenu : MonoBehaviour
         PressedLanguage(GetLanguageId(LocalizationManager.CurrentLanguageCode));
         fromAwake = false;
 
-        // Mute state is reapplied on each scene load; the handler is never removed here.
+        // Mute state is reapplied on each scene load; OnDestroy removes the handler.
         SceneManager.sceneLoaded += OnSceneLoaded;
+    }
+
+    void OnDestroy()
+    {
+        SceneManager.sceneLoaded -= OnSceneLoaded;
     }
 
     public void OnSceneLoaded (Scene scene, LoadSceneMode mode)

@@ -152,7 +152,7 @@ public class ImprovedRateUsPrompt : MonoBehaviour
 
     void ShowThankYou(string _msg)
     {
-        LocalizationManager.GetTermTranslation (_msg);
+        _msg = LocalizationManager.GetTermTranslation (_msg);
         thankYouText.text = _msg;
         DOTween.PlayForward("RateUsThankYou");
     }

@@ -34,6 +34,8 @@ public class InformationPopupController : MonoBehaviour
     {
         transform.position = Vector3.zero;
         AudioController.Play("sfx_cancel");
+        // A hide still pending from the last notice must not close this one.
+        CancelInvoke("DisableObject");
         isActive = true;
         // The argument is an I2 localization term, not display text; it is translated here before
         // being shown.

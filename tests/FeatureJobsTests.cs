@@ -225,18 +225,25 @@ public class FeatureJobsTests
         Assert.Contains("Popup Wheel", host.Execute("tap Wheel"));
         host.Execute("tap Spin");
         Assert.Contains("spinning", host.Execute("tap WheelClose"));
+        host.Execute("tap BonusSpin");
 
         float a = wheel.innerRing.localEulerAngles.z;
         host.Frames(1);
         float fast = Turned(a, wheel.innerRing.localEulerAngles.z);
-        host.Run(3.5f);
+        host.Run(3f);
         a = wheel.innerRing.localEulerAngles.z;
         host.Frames(1);
         Assert.True(Turned(a, wheel.innerRing.localEulerAngles.z) < fast / 4);
 
-        host.Run(3);
+        while (wheel.IsSpinning)
+        {
+            host.Frames(1);
+        }
+        float end = wheel.innerRing.localEulerAngles.z;
+        host.Run(2);
         float inner = wheel.innerRing.localEulerAngles.z, outer = wheel.outerRing.localEulerAngles.z;
         Assert.Equal(0, Mathf.RoundToInt(inner * 1000) % 45000);
+        Assert.True(Math.Abs((end - inner + 540) % 360 - 180) <= 22.5f, end + " snapped to " + inner);
         host.Run(1);
         Assert.Equal(inner, wheel.innerRing.localEulerAngles.z);
         Assert.NotEqual(outer, wheel.outerRing.localEulerAngles.z);

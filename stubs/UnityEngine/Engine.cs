@@ -480,6 +480,11 @@ namespace UnityEngine
             s_invokes.Add(new Invocation { owner = _owner, method = method, due = s_time + _time });
         }
 
+        internal static void CancelInvoke(MonoBehaviour _owner, string _methodName)
+        {
+            s_invokes.RemoveAll(i => i.owner == _owner && i.method.Name == _methodName);
+        }
+
         private static void RunInvokes()
         {
             foreach (Invocation i in s_invokes.ToArray())

@@ -341,6 +341,12 @@ namespace UnityEngine
         {
             Engine.Invoke(this, _methodName, _time);
         }
+
+        /// <summary>Drops the pending Invoke calls of the named method on this behaviour.</summary>
+        public void CancelInvoke(string _methodName)
+        {
+            Engine.CancelInvoke(this, _methodName);
+        }
     }
 
     #region Coroutines
