@@ -85,7 +85,8 @@ namespace MEC
             foreach (Routine r in s_routines.ToArray())
             {
                 // A wait is over when now has reached it, allowing for float rounding of now + t.
-                if (r.frame >= Time.frameCount || r.resumeAt - now > Math.Max(1e-4f, Math.Abs(now) * 1e-6f))
+                // A routine killed earlier in this tick does not run.
+                if (!s_routines.Contains(r) || r.frame >= Time.frameCount || r.resumeAt - now > Math.Max(1e-4f, Math.Abs(now) * 1e-6f))
                     continue;
                 if (!Step(r))
                     s_routines.Remove(r);
