@@ -352,10 +352,6 @@ public class CoreJobsTests
     [Fact]
     public void Job15_SaveAndLoad()
     {
-        // Away time is worked out on the device's local clock, here not in UTC.
-        string zone = Environment.GetEnvironmentVariable("TZ");
-        Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
-        TimeZoneInfo.ClearCachedData();
         Host host = Tutored();
         SaveWithRacer(host);
         string text = File.ReadAllText(SaveFile(host));
@@ -366,7 +362,8 @@ public class CoreJobsTests
         double money = Money() - Lifetime();
         int exp = GameController.Instance.CurrExp;
         int[] bought = GameController.Instance.carsBought.ToArray();
-        host = TestGame.Restart(host);
+        // Away time is worked out on the device's local clock, here not in UTC.
+        TestGame.InZone("Asia/Tokyo", () => host = TestGame.Restart(host));
         host.Run(1f);
         string s = host.Show();
         Assert.Contains("Spot0 Car0 L1 racing | Spot1 Car1 L0 | Spot2 empty", s);
@@ -380,8 +377,6 @@ public class CoreJobsTests
         Assert.Equal(TutorialController.TutorialStage.Free, TutorialController.Instance.tutStage);
         Assert.Equal(900, CM_AdController.Instance.CurrFreeCarCooldown, 0);
         Assert.Equal(500, GameController.Instance.FreeSpinCooldown, 0);
-        Environment.SetEnvironmentVariable("TZ", zone);
-        TimeZoneInfo.ClearCachedData();
         Assert.True(NextLap(host) > 0);
         TestGame.NoExceptions();
     }

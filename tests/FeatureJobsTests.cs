@@ -285,18 +285,21 @@ public class FeatureJobsTests
         TestGame.NoExceptions();
     }
 
-    // Job 21: the rate-us prompt shows on request; Later brings it back after 3 more requests; Rate and Never end it for good.
+    // Job 21: the rate-us prompt shows on request; Later brings it back after 3 more requests, every time; Rate and Never end it for good.
     [Fact]
     public void Job21_RateUsPrompt()
     {
         Host host = TestGame.Start();
-        ImprovedRateUsPrompt.Instance.RequestRateUs();
-        Assert.Contains("Popup RateUs", host.Show());
-        host.Execute("tap RateLater");
-        for (int i = 0; i < 3; i++)
+        for (int later = 0; later < 2; later++)
         {
             ImprovedRateUsPrompt.Instance.RequestRateUs();
-            Assert.DoesNotContain("Popup RateUs", host.Execute("wait 1"));
+            Assert.Contains("Popup RateUs", host.Show());
+            host.Execute("tap RateLater");
+            for (int i = 0; i < 3; i++)
+            {
+                ImprovedRateUsPrompt.Instance.RequestRateUs();
+                Assert.DoesNotContain("Popup RateUs", host.Execute("wait 1"));
+            }
         }
         ImprovedRateUsPrompt.Instance.RequestRateUs();
         Assert.Contains("Popup RateUs", host.Show());

@@ -135,18 +135,7 @@ public class GameRulesTests
         Value expected = rate * 60 * 0.01 * 0.5 * 480;
         Assert.Contains("Popup IdleEarnings: While you were away | " + expected.ValueString, host.Show());
         host.Execute("tap IdleClose");
-        string zone = Environment.GetEnvironmentVariable("TZ");
-        Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
-        TimeZoneInfo.ClearCachedData();
-        try
-        {
-            host = CoreJobsTests.ComeBackLater(host, 0.5);
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("TZ", zone);
-            TimeZoneInfo.ClearCachedData();
-        }
+        TestGame.InZone("Asia/Tokyo", () => host = CoreJobsTests.ComeBackLater(host, 0.5));
         Assert.DoesNotContain("Popup IdleEarnings", host.Show());
         TestGame.NoExceptions();
     }
@@ -232,25 +221,6 @@ public class GameRulesTests
         host.Run(3);
         GameObject prefab = (GameObject)typeof(Car).GetField("expParticlesPrefab", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(host.FindCar(0));
         Assert.Equal(6, Enumerable.Range(0, 6).Select(_ => ObjectPoolManager.Instance.SpawnObject(prefab)).Distinct().Count());
-        TestGame.NoExceptions();
-    }
-
-    // Rule: after each Later the rate-us prompt stays away for 3 requests, the second time too.
-    [Fact]
-    public void RateUsLaterWaitsEachTime()
-    {
-        Host host = TestGame.Start();
-        for (int later = 0; later < 2; later++)
-        {
-            ImprovedRateUsPrompt.Instance.RequestRateUs();
-            Assert.Contains("Popup RateUs", host.Show());
-            host.Execute("tap RateLater");
-            for (int i = 0; i < 3; i++)
-            {
-                ImprovedRateUsPrompt.Instance.RequestRateUs();
-                Assert.DoesNotContain("Popup RateUs", host.Execute("wait 1"));
-            }
-        }
         TestGame.NoExceptions();
     }
 

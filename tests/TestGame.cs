@@ -62,6 +62,23 @@ internal static class TestGame
         }
     }
 
+    /// <summary>Runs the steps with the machine's local time zone set to _zone, then puts it back.</summary>
+    public static void InZone(string _zone, Action _steps)
+    {
+        string zone = Environment.GetEnvironmentVariable("TZ");
+        Environment.SetEnvironmentVariable("TZ", _zone);
+        TimeZoneInfo.ClearCachedData();
+        try
+        {
+            _steps();
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
+        }
+    }
+
     public static void NoExceptions()
     {
         Assert.Equal(0, Engine.ExceptionCount);
