@@ -43,13 +43,13 @@ public class ParkingController : MonoBehaviour
 
         HideAvailableSpots();
 
-        int y = 0;
+        int index = 0;
 
         // Each spot's index is set to its list position, which GetParkingSpotById relies on.
         foreach (ParkingSpot spot in parkingSpots)
         {
-            spot.ParkingIndex = y;
-            y++;
+            spot.ParkingIndex = index;
+            index++;
         }
     }
 

@@ -29,20 +29,20 @@ public class ParkingSpotsGrid : MonoBehaviour
     /// </summary>
     public void CheckVerticalTileCount()
     {
-        float parkingSpots = 0;
+        float activeRows = 0;
 
         for (int i = 0; i < parkingSpotRows.Length; i++)
         {
             if (parkingSpotRows[i].activeSelf)
             {
-                parkingSpots++;
+                activeRows++;
             }
         }
         // Float division is intended; integer maths would drop the reduction for fewer than 10
         // rows.
-        parkingSpots -= (parkingSpots/10);
+        activeRows -= (activeRows/10);
 
-        rectTransform.sizeDelta = new Vector2(3.5f, parkingSpots);
+        rectTransform.sizeDelta = new Vector2(3.5f, activeRows);
     }
 
     /// <summary>
@@ -85,16 +85,16 @@ public class ParkingSpotsGrid : MonoBehaviour
     /// </summary>
     private int GetActiveChildCountRow(int _index)
     {
-        int prevChildCount = 0;
+        int activeChildCount = 0;
 
         for (int k = 0; k < 3; k++)
         {
             if (parkingSpotRows[_index].transform.GetChild(k).gameObject.activeSelf)
             {
-                prevChildCount++;
+                activeChildCount++;
             }
         }
 
-        return prevChildCount;
+        return activeChildCount;
     }
 }

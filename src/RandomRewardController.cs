@@ -42,7 +42,7 @@ public class RandomRewardController : MonoBehaviour
     private int randomTime;
     private bool canSpawn;
 
-    private RandomRewardController.RandomReward randomReward;
+    private RandomReward randomReward;
 
     private void Start()
     {
@@ -129,21 +129,21 @@ public class RandomRewardController : MonoBehaviour
 
     private void SpawnCrateObject()
     {        
-        ParkingSpot prevSpot = ParkingController.Instance.GetFirstAvailableSpot();
+        ParkingSpot freeSpot = ParkingController.Instance.GetFirstAvailableSpot();
 
         // With no free parking spot the crate is skipped, and the timer is not rerolled because
         // currTime was already reset.
-        if(prevSpot == null)
+        if(freeSpot == null)
         {
             return;
         }
 
-        Car prevCrate = GameController.Instance.SpawnNewCar(GetCarLevel(), false, true);
-        prevCrate.isGiftBox = false;
-        prevCrate.giftWrapping.sprite = crateSprite;
-        prevCrate.CurrParkingSpot.occupiedSprite.sprite = prevCrate.giftWrappingShadow;
+        Car crate = GameController.Instance.SpawnNewCar(GetCarLevel(), false, true);
+        crate.isGiftBox = false;
+        crate.giftWrapping.sprite = crateSprite;
+        crate.CurrParkingSpot.occupiedSprite.sprite = crate.giftWrappingShadow;
         // Placed 50 units above its spot so the spawn drops it down.
-        prevCrate.transform.position = prevSpot.transform.position + Vector3.up * 50; //Send crate high into the air and it will drop down when spawned       
+        crate.transform.position = freeSpot.transform.position + Vector3.up * 50; //Send crate high into the air and it will drop down when spawned       
     }
 
     private void SpawnGoldTruck()
@@ -158,7 +158,7 @@ public class RandomRewardController : MonoBehaviour
     private int GetCarLevel()
     {
         // The base level is half of (highest level minus 4), rounded up: highest level 13 gives 5.
-        int previousCeilVal = Mathf.CeilToInt((GameController.Instance.GetHighestCarLevel() - 4) / 2f);
+        int baseLevel = Mathf.CeilToInt((GameController.Instance.GetHighestCarLevel() - 4) / 2f);
 
         int minVal = 0;
         int maxVal = 0;
@@ -168,12 +168,12 @@ public class RandomRewardController : MonoBehaviour
         if((GameController.Instance.GetHighestCarLevel() - 4) < 6)
         {
             minVal = 0;
-            maxVal = previousCeilVal;
+            maxVal = baseLevel;
         }
         else
         {
-            minVal = Mathf.Clamp(previousCeilVal - 2, 0, 100);
-            maxVal = Mathf.Clamp(previousCeilVal + 2, 0, GameController.Instance.GetHighestCarLevel() - 4);
+            minVal = Mathf.Clamp(baseLevel - 2, 0, 100);
+            maxVal = Mathf.Clamp(baseLevel + 2, 0, GameController.Instance.GetHighestCarLevel() - 4);
         }
 
         float randomFloat = Random.Range(0, startPercentage);

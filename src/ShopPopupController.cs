@@ -307,21 +307,21 @@ public class ShopPopupController : MonoBehaviour
             {
                 // Moves a tenth of the pending amount into the balance each frame, so the counter
                 // eases up and slows as it nears the target.
-                Alrenix.CarMerger.Value hasCurrCurrencyDecr = GameController.Instance.CurrencyToAdd;
-                while (hasCurrCurrencyDecr >= 0)
+                Alrenix.CarMerger.Value remainingToAdd = GameController.Instance.CurrencyToAdd;
+                while (remainingToAdd >= 0)
                 {
                     yield return Timing.WaitForSeconds(Time.deltaTime);
                     // Mixes a MEC wait object into a Unity coroutine.
                     GameController.Instance.CurrCurrency += (GameController.Instance.CurrencyToAdd / 10);
                     GameController.Instance.CurrencyToAdd -= (GameController.Instance.CurrencyToAdd / 10);
                     currency.text = GameController.Instance.CurrCurrency.ValueString;
-                    hasCurrCurrencyDecr -= (GameController.Instance.CurrencyToAdd / 10);
+                    remainingToAdd -= (GameController.Instance.CurrencyToAdd / 10);
                 }
             }
             else if (GameController.Instance.CurrencyToAdd < 0)
             {
-                Alrenix.CarMerger.Value hasRemovedCurrency = GameController.Instance.CurrencyToAdd;
-                while (hasRemovedCurrency <= 0)
+                Alrenix.CarMerger.Value remainingToRemove = GameController.Instance.CurrencyToAdd;
+                while (remainingToRemove <= 0)
                 {
                     // Removes a fifth of the pending negative amount each unscaled frame, so
                     // spending counts down faster than gains count up and keeps going while time
@@ -330,7 +330,7 @@ public class ShopPopupController : MonoBehaviour
                     GameController.Instance.CurrCurrency -= (GameController.Instance.CurrencyToAdd * -0.2F);
                     GameController.Instance.CurrencyToAdd += (GameController.Instance.CurrencyToAdd * -0.2F);
                     currency.text = GameController.Instance.CurrCurrency.ValueString;
-                    hasRemovedCurrency += (GameController.Instance.CurrencyToAdd * -0.2F);
+                    remainingToRemove += (GameController.Instance.CurrencyToAdd * -0.2F);
                 }
             }
 

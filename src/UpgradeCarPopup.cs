@@ -49,7 +49,7 @@ public class UpgradeCarPopup : MonoBehaviour
         gameObject.SetActive(false);
     }
 
-    public void ShowUpgradeCar(Sprite _objectToUnlock)
+    public void ShowUpgradeCar(Sprite _carSprite)
     {
         GameController.Instance.uiIsOpen = true;
         AudioController.Play("sfx_open_gift");
@@ -63,8 +63,8 @@ public class UpgradeCarPopup : MonoBehaviour
         gameObject.SetActive(true);
         bgAnim.DOPlayForwardAllById("UpgradeCar");
         //get cars sprite
-        currentCar.sprite = _objectToUnlock;
-        currentUpgradeCar.sprite = _objectToUnlock;
+        currentCar.sprite = _carSprite;
+        currentUpgradeCar.sprite = _carSprite;
 
         //get upgraded car level + 1 sprite
         upgradedCar.sprite = GameController.Instance.GetIsoSprite(Mathf.Clamp(GameController.Instance.LastCarLevelPurchased + 1, 0, GameController.Instance.carsBought.Count - 1));
