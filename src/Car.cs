@@ -93,7 +93,7 @@ public class Car : MonoBehaviour
             // Income per second is income per lap divided by lap time. Lap time is the level's
             // path duration divided by the race tween's time scale, so a 4 second lap at time
             // scale 2 paying 100 gives 100 / (4 / 2) = 50 per second.
-            return GameController.Instance.GetIncomePerLap(carLevel) / (Alrenix.CarMerger.Value)(GameController.Instance.GetCarSpeedByLevel(CarLevel) / raceTween.timeScale);
+            return GameController.Instance.GetIncomePerLap(carLevel) / (GameController.Instance.GetCarSpeedByLevel(CarLevel) / raceTween.timeScale);
         }
     }
 
@@ -101,7 +101,7 @@ public class Car : MonoBehaviour
     {
         // Same rate at time scale 1, whether or not the car is racing, so a 4 second lap paying
         // 100 gives 25.
-        get { return GameController.Instance.GetIncomePerLap(carLevel) / (Alrenix.CarMerger.Value)GameController.Instance.GetCarSpeedByLevel(CarLevel); }
+        get { return GameController.Instance.GetIncomePerLap(carLevel) / GameController.Instance.GetCarSpeedByLevel(CarLevel); }
     }
 
     private int currParkingSpotId = -1;

@@ -18,7 +18,7 @@ public class DataController : MonoBehaviour {
 	[SerializeField]
 	private string filePath = "/";
 	public string filenameSuffix = string.Empty;
-	private string saveFilePath = ("/data.txt");
+	private string saveFilePath = "/data.txt";
 
 	[NonSerialized]
 	public List<int> racerIDs = new List<int>();

@@ -583,11 +583,11 @@ public partial class GameController : MonoBehaviour
             if (VoodooTest.Instance == null && LevelManager.Instance.GetAnalyticsName() == string.Empty)
             {
                 // Analytics count car levels from 1, while the code counts from 0.
-                GameAnalyticsSDK.GameAnalytics.NewDesignEvent("CarLevel:" + (_carLevel + 1) + string.Empty);
+                GameAnalyticsSDK.GameAnalytics.NewDesignEvent("CarLevel:" + (_carLevel + 1));
             }
             else if (VoodooTest.Instance == null)
             {
-                GameAnalyticsSDK.GameAnalytics.NewDesignEvent(LevelManager.Instance.GetAnalyticsName() + ":CarLevel:" + (_carLevel + 1) + string.Empty);
+                GameAnalyticsSDK.GameAnalytics.NewDesignEvent(LevelManager.Instance.GetAnalyticsName() + ":CarLevel:" + (_carLevel + 1));
             }
 
             UnlockPopupController.Instance.ShowUnlockObject(GetIsoSprite(_carLevel));

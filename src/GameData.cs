@@ -299,13 +299,13 @@ public class GameData
         DateTime timeBeforeQuit = UnbiasedTime.Instance.Now();
         if (timeString != string.Empty)
         {
-            timeBeforeQuit = (DateTime)JsonUtility.FromJson<JsonDateTime>(timeString);
+            timeBeforeQuit = JsonUtility.FromJson<JsonDateTime>(timeString);
         }
         time = UnbiasedTime.Instance.Now();
         // Hypermode counts down while away, clamped to 0..300 seconds.
         CM_AdController.Instance.currHypermodeDuration = Mathf.Clamp(hypermodeDurationLeft - (float)time.Subtract(timeBeforeQuit).TotalSeconds,0,300);
-        // Free-car cooldown grows with away time, capped at 10000; line 355 then replaces it with
-        // the raw saved value.
+        // Free-car cooldown grows with away time, capped at 10000; the assignment after the unlock loop
+        // then replaces it with the raw saved value.
         CM_AdController.Instance.CurrFreeCarCooldown = Mathf.Clamp(freeCarAdCooldown + Mathf.Abs((float)time.Subtract(timeBeforeQuit).TotalSeconds),0,10000);
         // Free-spin cooldown counts down while away, clamped to 0..14400 seconds.
         GameController.Instance.FreeSpinCooldown = Mathf.Clamp(freeSpinCooldown - (float)time.Subtract(timeBeforeQuit).TotalSeconds, 0, 14400);
@@ -383,7 +383,7 @@ public class GameData
 
         if (timeString != string.Empty)
         {
-            timeBeforeQuit = (DateTime)JsonUtility.FromJson<JsonDateTime>(timeString);
+            timeBeforeQuit = JsonUtility.FromJson<JsonDateTime>(timeString);
         }
         time = UnbiasedTime.Instance.Now();
         CM_AdController.Instance.currHypermodeDuration = Mathf.Clamp(hypermodeDurationLeft - Mathf.Abs((float)time.Subtract(timeBeforeQuit).TotalSeconds), 0, 300);

@@ -80,8 +80,7 @@ public class GoldTruck : MonoBehaviour
         // Random start among the first 15 points; GetRacePoint needs at least 15 points or this
         // index can overrun.
         int point = currRacePoint = UnityEngine.Random.Range(0, 15);
-        Vector3 spawnPos = RaceController.Instance.GetRacePoint(point);      
-        transform.position = spawnPos;
+        transform.position = RaceController.Instance.GetRacePoint(point);
 
         DOTween.Restart("GoldTruckSpawn");
 
@@ -116,14 +115,14 @@ public class GoldTruck : MonoBehaviour
             DOTween.Restart("GoldTruckHit");
             health--;
 
-            GameObject trail = ObjectPoolManager.Instance.SpawnObject(rewardTextObject);
+            GameObject rewardText = ObjectPoolManager.Instance.SpawnObject(rewardTextObject);
 
             // Places the reward text one unit from the truck toward its next race point.
-            trail.transform.position = transform.position + ((RaceController.Instance.GetRacePoint(currRacePoint) - transform.position).normalized);
-            trail.GetComponentInChildren<TextMeshProUGUI>().text = earningsPerTap.ValueString;
+            rewardText.transform.position = transform.position + ((RaceController.Instance.GetRacePoint(currRacePoint) - transform.position).normalized);
+            rewardText.GetComponentInChildren<TextMeshProUGUI>().text = earningsPerTap.ValueString;
 
             // Returns the text to the pool after 2 seconds.
-            ObjectPoolManager.Instance.RemoveObject(trail, 2);
+            ObjectPoolManager.Instance.RemoveObject(rewardText, 2);
 
             GameController.Instance.CurrencyToAdd += earningsPerTap;
 
@@ -203,11 +202,11 @@ public class GoldTruck : MonoBehaviour
 
     void CalculateEarningsPerTap()
     {
-        float earnEarningsPercentage = UnityEngine.Random.Range(earnPercentageMin, earnPercentageMax);
+        float earnPercentage = UnityEngine.Random.Range(earnPercentageMin, earnPercentageMax);
 
         // Base is the shop price of a car four levels below the highest, clamped to 0..100.
         // Example: price 1000 and a roll of 30 percent gives 300, then 100 per tap with health 3.
-        earningsPerTap = GameController.Instance.GetShopCarPrice(Mathf.Clamp(GameController.Instance.GetHighestCarLevel() - 4, 0, 100)) * (earnEarningsPercentage / 100);
+        earningsPerTap = GameController.Instance.GetShopCarPrice(Mathf.Clamp(GameController.Instance.GetHighestCarLevel() - 4, 0, 100)) * (earnPercentage / 100);
         earningsPerTap /= health;
     }
 

@@ -258,9 +258,6 @@ public class LevelManager : MonoBehaviour
 
     void HideLoadingScreen()
     {
-        Color bgCol = LoadingScreenBackground.color;
-        bgCol.a = 0;
-
         StartCoroutine(FadeScreen(false, fadeTime, fadeDelay, fadeDelayHypermode, true));
     }
 

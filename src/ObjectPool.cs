@@ -57,9 +57,7 @@ public class ObjectPool
 
             // New copies appear off to the side, are not parented, and are not added to the queue
             // until returned.
-            GameObject currObject = GameObject.Instantiate(poolObject, Vector3.right * 100, Quaternion.identity);
-
-            return currObject;
+            return GameObject.Instantiate(poolObject, Vector3.right * 100, Quaternion.identity);
 
         }
 

@@ -18,8 +18,7 @@ public class ObjectPoolManager : MonoBehaviour
             if (_instance == null)
             {
                 GameObject go = new GameObject("ObjectPoolManager");
-                ObjectPoolManager poolManager = go.AddComponent<ObjectPoolManager>();
-                return poolManager;
+                return go.AddComponent<ObjectPoolManager>();
             }
             return _instance;
         }
@@ -91,8 +90,7 @@ public class ObjectPoolManager : MonoBehaviour
     {
         if (activeObjectPools.ContainsKey(GetObjectPoolName(_objectToSpawn.name)))
         {
-            GameObject objectToSpawn = activeObjectPools[GetObjectPoolName(_objectToSpawn.name)].GetObject();
-            return objectToSpawn;
+            return activeObjectPools[GetObjectPoolName(_objectToSpawn.name)].GetObject();
 
         }
         else

@@ -130,12 +130,12 @@ public class RaceController : MonoBehaviour
     /// <returns>Returns a Vector3 array filled with all race point positions</returns>
     public Vector3[] GetRacePointPositions()
     {
-        Vector3[] array = new Vector3[racePoints.Count];
+        Vector3[] positions = new Vector3[racePoints.Count];
         for (int i = 0; i < racePoints.Count; i++)
         {
-            array[i] = racePoints[i].position;
+            positions[i] = racePoints[i].position;
         }
-        return array;
+        return positions;
     }
 
     /// <summary>
@@ -192,10 +192,10 @@ public class RaceController : MonoBehaviour
     {
         // Adds up, for each racer, income per lap divided by its car speed. For example, 100 per
         // lap at speed 4 adds 25.
-        Value totalCurrency = (Value)0d;
+        Value totalCurrency = 0;
         for (int i = 0; i < activeRacers.Count; i++)
         {
-            totalCurrency += GameController.Instance.GetIncomePerLap(activeRacers[i].CarLevel) / (Value)(double)(GameController.Instance.GetCarSpeedByLevel(activeRacers[i].CarLevel));
+            totalCurrency += GameController.Instance.GetIncomePerLap(activeRacers[i].CarLevel) / GameController.Instance.GetCarSpeedByLevel(activeRacers[i].CarLevel);
         }
         return totalCurrency;
     }
